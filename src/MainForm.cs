@@ -17,7 +17,7 @@ namespace RealSonde;
 
 public partial class MainForm : Form
 {
-    internal static string Translate(string hu, string en) => RealSonde.Models.Localization.T(hu, en);
+    internal static string Translate(string hu, string en) => RealSonde.Localization.T(hu, en);
     private readonly ReceiverService _receiver = new();
     private readonly EmailAlertService _email = new();
     private readonly SondeHubPredictionService _predictions = new();
@@ -400,6 +400,7 @@ public partial class MainForm : Form
         _predictionSequence++;
         _predictionId = string.Empty;
         _lastPrediction = null;
+        ClearPredictionOnMap();
         _lastPacket = null;
         _lastSignalReceivedUtc = null;
         _awaitingNewSonde = true;
@@ -509,7 +510,7 @@ public partial class MainForm : Form
             // This host is never contacted over the network. The request filter below serves the
             // embedded page from memory.
             const string mapUrl = "https://realsonde.local/map.html";
-            await using var mapStream = typeof(MainForm).Assembly.GetManifestResourceStream("RealSonde.map.html")
+            using var mapStream = typeof(MainForm).Assembly.GetManifestResourceStream("RealSonde.map.html")
                 ?? throw new FileNotFoundException("Embedded map.html resource not found.");
             using var mapMemory = new System.IO.MemoryStream();
             await mapStream.CopyToAsync(mapMemory);
@@ -527,6 +528,25 @@ public partial class MainForm : Form
             _web.CoreWebView2.Navigate(mapUrl);
         }
         catch (Exception ex) { SetStatus(Localization.T("Térkép/WebView2 nem indítható: ", "Map/WebView2 startup error: ") + ex.Message); }
+    }
+
+    /// <summary>
+    /// The map posts {type: "contextmenu", lat, lon} on a right-click; the point is kept until the
+    /// menu item takes it as the station position.
+    /// </summary>
+    private void OnMapMessage(object? sender, CoreWebView2WebMessageReceivedEventArgs e)
+    {
+        try
+        {
+            using var doc = JsonDocument.Parse(e.WebMessageAsJson);
+            var root = doc.RootElement;
+            if (root.ValueKind != JsonValueKind.Object || !root.TryGetProperty("type", out var type) || type.ValueKind != JsonValueKind.String ||
+                type.GetString() != "contextmenu" || !root.TryGetProperty("lat", out var lat) || !root.TryGetProperty("lon", out var lon))
+                return;
+            _pendingStationPosition = (lat.GetDouble(), lon.GetDouble());
+            stationContextMenu.Show(Cursor.Position);
+        }
+        catch (Exception ex) when (ex is JsonException or InvalidOperationException or FormatException) { }
     }
 
     private void SetStationFromContextMenu()
@@ -781,6 +801,32 @@ public partial class MainForm : Form
             return;
         _telemetryLoggingAttached = true;
         _receiver.PacketReceived += SaveTelemetryJsonl;
+    }
+
+    /// <summary>
+    /// Appends each new frame as one JSON line to the day's telemetry log; runs on the receiver's
+    /// thread.
+    /// </summary>
+    private void SaveTelemetryJsonl(SondePacket packet)
+    {
+        lock (_telemetryLogLock)
+        {
+            if (!_telemetryLoggedFrames.Add(packet.Id + ":" + packet.Frame)) return;
+            if (_telemetryLoggedFrames.Count > 5000) _telemetryLoggedFrames.Clear();
+            try
+            {
+                var folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "RealSonde");
+                Directory.CreateDirectory(folder);
+                var file = Path.Combine(folder, "telemetry-" + packet.Received.UtcDateTime.ToString("yyyyMMdd", CultureInfo.InvariantCulture) + ".jsonl");
+                File.AppendAllText(file, JsonSerializer.Serialize(packet) + "\n");
+            }
+            catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
+            {
+                if (_telemetryLoggingErrorShown) return;
+                _telemetryLoggingErrorShown = true;
+                OnUi(() => SetStatus(Localization.T("Telemetrianapló-írási hiba: ", "Telemetry log write error: ") + ex.Message));
+            }
+        }
     }
 
     private static void ConfigureTelemetryLabel(Label label, string name, int tabIndex, Point location, Size size, Padding margin, string text, ContentAlignment align)

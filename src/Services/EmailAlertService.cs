@@ -38,12 +38,16 @@ public sealed class EmailAlertService
         };
 
         using var client = new MailKit.Net.Smtp.SmtpClient { Timeout = 15_000 };
-        await client.ConnectAsync(cfg.SmtpServer, cfg.SmtpPort, SecureSocketOptions.StartTls);
+        await client.ConnectAsync(cfg.SmtpServer, cfg.SmtpPort, SecureOptions(cfg.SmtpPort));
         if (!string.IsNullOrWhiteSpace(cfg.SmtpUsername))
             await client.AuthenticateAsync(cfg.SmtpUsername, password);
         await client.SendAsync(message);
         await client.DisconnectAsync(true);
     }
+
+    /// <summary>Port 465 is SMTP over TLS from the first byte; other ports upgrade with STARTTLS.</summary>
+    private static SecureSocketOptions SecureOptions(int port) =>
+        port == 465 ? SecureSocketOptions.SslOnConnect : SecureSocketOptions.StartTls;
 
     private sealed class Track
     {
@@ -90,7 +94,7 @@ public sealed class EmailAlertService
                 // stationary window at this packet.
                 if (StationarySince is null
                     || Math.Abs(packet.Alt - _stationaryAltitude) > 8.0
-                    || Models.Geo.Between(_stationaryLat, _stationaryLon, 0, packet.Lat, packet.Lon, 0).Distance > 0.08)
+                    || Models.Geo.Between(_stationaryLat, _stationaryLon, 0, packet.Lat, packet.Lon, 0).DistanceKm > 0.08)
                 {
                     StationarySince = packet.Received;
                     _stationaryAltitude = packet.Alt;
@@ -154,8 +158,8 @@ public sealed class EmailAlertService
 
             var packet = track.Last;
             double distance = Models.Geo.Between(cfg.StationLat!.Value, cfg.StationLon!.Value,
-                cfg.StationAltitude, packet.Lat, packet.Lon, packet.Alt).Distance;
-            if (distance > cfg.AlertDistanceKm)
+                cfg.StationAltitude, packet.Lat, packet.Lon, packet.Alt).DistanceKm;
+            if (distance > (double)cfg.AlertDistanceKm)
                 continue;
 
             // Landed requires at least 5 still frames over 2 minutes while still being heard.
@@ -224,7 +228,7 @@ public sealed class EmailAlertService
             };
 
             using var client = new MailKit.Net.Smtp.SmtpClient { Timeout = 15_000 };
-            await client.ConnectAsync(cfg.SmtpServer, cfg.SmtpPort, SecureSocketOptions.StartTls);
+            await client.ConnectAsync(cfg.SmtpServer, cfg.SmtpPort, SecureOptions(cfg.SmtpPort));
             if (!string.IsNullOrWhiteSpace(cfg.SmtpUsername))
                 await client.AuthenticateAsync(cfg.SmtpUsername, password);
             await client.SendAsync(message);

@@ -285,7 +285,7 @@ internal sealed class Rs41Decoder
             // satellites, are taken as a corrupt frame.
             if (horizontal > 250 || Math.Abs(up) > 200 || satellites > 64) return null;
             return new SondePacket(burst, frame, time, DateTimeOffset.UtcNow, latDeg, lonDeg, h, null, null, null,
-                horizontal, up, heading, fustatus, satellites, tunedMhz)
+                horizontal, up, heading, fustatus, satellites, tunedMhz, null)
             {
                 SondeTime = gps,
                 TimeReference = "GPS"
