@@ -1,0 +1,21 @@
+#!/usr/bin/env bash
+# Starts a real SMTP server (Debian's python3-aiosmtpd) on this machine for Real Sonde's e-mail
+# jobs: STARTTLS on localhost:2525 and TLS on connect on localhost:465, both storing messages in
+# the mailbox folder $SMTP_STANDIN_DIR/mailbox (new/ holds one file per message). Its certificate
+# for localhost is made here and trusted system-wide, so MailKit accepts it under Mono. Needs root.
+set -euo pipefail
+dir=${SMTP_STANDIN_DIR:-/tmp/realsonde-smtp}
+mkdir -p "$dir"/mailbox/{tmp,new,cur}
+if [ ! -f "$dir/cert.pem" ]; then
+  openssl req -x509 -newkey rsa:2048 -nodes -days 30 -subj /CN=localhost -addext subjectAltName=DNS:localhost \
+    -keyout "$dir/key.pem" -out "$dir/cert.pem" 2>/dev/null
+  cp "$dir/cert.pem" /usr/local/share/ca-certificates/realsonde-smtp.crt
+  update-ca-certificates >/dev/null 2>&1
+fi
+pkill -f "aiosmtpd -n -l localhost:(2525|465)" 2>/dev/null || true
+/usr/bin/python3 -m aiosmtpd -n -l localhost:2525 --tlscert "$dir/cert.pem" --tlskey "$dir/key.pem" \
+  -c aiosmtpd.handlers.Mailbox "$dir/mailbox" >"$dir/starttls.log" 2>&1 &
+/usr/bin/python3 -m aiosmtpd -n -l localhost:465 --smtpscert "$dir/cert.pem" --smtpskey "$dir/key.pem" \
+  -c aiosmtpd.handlers.Mailbox "$dir/mailbox" >"$dir/tls.log" 2>&1 &
+sleep 1
+echo "SMTP stand-in: localhost:2525 (STARTTLS), localhost:465 (TLS); mailbox $dir/mailbox"

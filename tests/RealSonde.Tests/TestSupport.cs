@@ -1,0 +1,111 @@
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.Reflection;
+using System.Runtime.ExceptionServices;
+using SondeStandIn;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace RealSonde.Tests;
+
+/// <summary>Runs Windows Forms work on one UI thread, as the program does, and pumps its messages.</summary>
+internal static class Ui
+{
+    private static readonly BlockingCollection<Action> Work = new();
+
+    static Ui()
+    {
+        var thread = new Thread(() => { foreach (var action in Work.GetConsumingEnumerable()) action(); }) { IsBackground = true };
+        thread.SetApartmentState(ApartmentState.STA);
+        thread.Start();
+    }
+
+    public static void Run(Action action)
+    {
+        ExceptionDispatchInfo? error = null;
+        using var done = new ManualResetEventSlim();
+        Work.Add(() =>
+        {
+            try { action(); }
+            catch (Exception ex) { error = ExceptionDispatchInfo.Capture(ex); }
+            finally { done.Set(); }
+        });
+        done.Wait();
+        error?.Throw();
+    }
+
+    /// <summary>Pumps messages until the condition holds; fails after the timeout.</summary>
+    public static void Pump(Func<bool> condition, int timeoutMs = 20000, string what = "condition")
+    {
+        var clock = Stopwatch.StartNew();
+        while (!condition())
+        {
+            Assert.True(clock.ElapsedMilliseconds < timeoutMs, "Timed out waiting for " + what);
+            Application.DoEvents();
+            Thread.Sleep(10);
+        }
+    }
+
+    public static void Wait(int milliseconds)
+    {
+        var clock = Stopwatch.StartNew();
+        Pump(() => clock.ElapsedMilliseconds >= milliseconds, milliseconds + 1000);
+    }
+
+    public static T Find<T>(Control root, string name) where T : Control => (T)root.Controls.Find(name, true).Single();
+
+    public static T Field<T>(object target, string name) =>
+        (T)target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(target)!;
+
+    public static object? Call(object target, string name, params object?[] args) =>
+        target.GetType().GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance)!.Invoke(target, args);
+
+    /// <summary>
+    /// Closes the message boxes the action shows (they would block this thread) and returns their texts.
+    /// </summary>
+    public static List<string> CloseMessageBoxes(Action action)
+    {
+        var texts = new List<string>();
+        using var timer = new System.Windows.Forms.Timer { Interval = 100 };
+        timer.Tick += (_, _) =>
+        {
+            foreach (var box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name.Contains("MessageBox")).ToList())
+            {
+                texts.Add(box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(box) as string ?? box.Text);
+                box.Close();
+            }
+        };
+        timer.Start();
+        action();
+        timer.Stop();
+        return texts;
+    }
+}
+
+/// <summary>The program's files under the test run's fresh HOME.</summary>
+internal static class Files
+{
+    public static string Settings => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "RealSonde", "settings.json");
+    public static string LocalFolder => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "RealSonde");
+
+    /// <summary>Starts from the given settings file text, or from none.</summary>
+    public static void ResetSettings(string? json = null)
+    {
+        if (File.Exists(Settings)) File.Delete(Settings);
+        if (json is null) return;
+        Directory.CreateDirectory(Path.GetDirectoryName(Settings)!);
+        File.WriteAllText(Settings, json);
+    }
+
+    /// <summary>Writes a flight as the sonde stand-in transmits it and lets the rtlsdr stand-in play it.</summary>
+    public static void Play(params FlightFrame[] flight)
+    {
+        var path = Path.Combine(Path.GetTempPath(), "realsonde-" + Guid.NewGuid().ToString("N") + ".iq");
+        using (var file = File.Create(path))
+            SondeTransmitter.Modulate(SondeTransmitter.BuildFlight(flight, DateTimeOffset.UtcNow), file);
+        Environment.SetEnvironmentVariable("RTLSDR_STANDIN_IQ", path);
+    }
+
+    public static FlightFrame Frame(int frame, double? lat = 47.5, double alt = 12000, double up = 6) =>
+        new("S1234567", frame, lat, lat is null ? null : 19.1, lat is null ? null : alt, 10, -5, up, 8, 2.9, -40.5, 42, 190.5);
+}
