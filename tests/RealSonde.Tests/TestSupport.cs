@@ -60,25 +60,40 @@ internal static class Ui
     public static object? Call(object target, string name, params object?[] args) =>
         target.GetType().GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance)!.Invoke(target, args);
 
-    /// <summary>
-    /// Closes the message boxes the action shows (they would block this thread) and returns their texts.
-    /// </summary>
-    public static List<string> CloseMessageBoxes(Action action)
+    /// <summary>Runs the action on the first visible T once it is open (as a modal dialog, say).</summary>
+    public static void OnForm<T>(Action<T> action) where T : Form
     {
-        var texts = new List<string>();
+        var timer = new System.Windows.Forms.Timer { Interval = 100 };
+        timer.Tick += (_, _) =>
+        {
+            if (Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible) is not { } form) return;
+            timer.Dispose();
+            action(form);
+        };
+        timer.Start();
+    }
+
+    /// <summary>
+    /// Runs the action and pumps until it has shown a message box, which is closed (it would block
+    /// this thread); returns the box's text.
+    /// </summary>
+    public static string CloseMessageBox(Action action, int timeoutMs = 20000)
+    {
+        string? text = null;
         using var timer = new System.Windows.Forms.Timer { Interval = 100 };
         timer.Tick += (_, _) =>
         {
             foreach (var box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name.Contains("MessageBox")).ToList())
             {
-                texts.Add(box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(box) as string ?? box.Text);
+                text = box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(box) as string ?? box.Text;
                 box.Close();
             }
         };
         timer.Start();
         action();
+        Pump(() => text is not null, timeoutMs, "a message box");
         timer.Stop();
-        return texts;
+        return text!;
     }
 }
 
@@ -104,6 +119,13 @@ internal static class Files
         using (var file = File.Create(path))
             SondeTransmitter.Modulate(SondeTransmitter.BuildFlight(flight, DateTimeOffset.UtcNow), file);
         Environment.SetEnvironmentVariable("RTLSDR_STANDIN_IQ", path);
+    }
+
+    /// <summary>The messages the SMTP stand-in stored for this recipient.</summary>
+    public static List<MimeKit.MimeMessage> Mails(string recipient)
+    {
+        var folder = Path.Combine(Environment.GetEnvironmentVariable("SMTP_STANDIN_DIR") ?? "/tmp/realsonde-smtp", "mailbox", "new");
+        return Directory.GetFiles(folder).Select(f => MimeKit.MimeMessage.Load(f)).Where(m => m.To.ToString() == recipient).ToList();
     }
 
     public static FlightFrame Frame(int frame, double? lat = 47.5, double alt = 12000, double up = 6) =>
