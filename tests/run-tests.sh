@@ -15,7 +15,7 @@ fi
 
 gcc -O2 -shared -fPIC -o stubs/rtlsdr/librtlsdr.so stubs/rtlsdr/rtlsdr.c -lm
 dotnet build tests/RealSonde.Tests -c Release -nologo -v q
-runner=$(find "${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3" -name xunit.console.exe -path "*net48*" | head -1)
+runner="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
 
 bash stubs/smtp/start.sh
 python3 stubs/sondehub/server.py 8765 >/tmp/realsonde-sondehub-tests.log 2>&1 &

@@ -3,6 +3,7 @@
 
 PUT /sondes/telemetry  gzip-compressed JSON list of telemetry; checks and keeps it per serial
 PUT /listeners         a station's details; kept per callsign
+GET /sondes/telemetry  what was uploaded here
 GET /predictions?vehicles=SERIAL[,SERIAL]
                        a prediction computed from each serial's latest telemetry: drift with its
                        own horizontal speed and heading, up at its vertical rate to the burst
@@ -123,7 +124,7 @@ class Handler(BaseHTTPRequestHandler):
             entries = [predict(serial) for serial in serials if serial in telemetry]
             return self.answer(200, json.dumps(entries), "application/json")
         if url.path == "/sondes/telemetry":
-            # Not part of SondeHub's API here: lets tests and people read what was uploaded.
+            # What was uploaded here, for tests and people to read (SondeHub answers in another shape).
             return self.answer(200, json.dumps({"telemetry": telemetry, "listeners": listeners}), "application/json")
         return self.answer(404, "not found")
 

@@ -33,10 +33,8 @@ public class AppTests
         Files.ResetSettings();
         var list = Path.Combine(Files.LocalFolder, "Stations.csv");
         if (File.Exists(list)) File.Delete(list);
-        Ui.Run(() =>
+        Ui.RunMainForm(form =>
         {
-            using var form = new MainForm();
-            form.Show();
             var stations = Ui.Field<ToolStripMenuItem>(form, "menuStations");
             stations.ShowDropDown();
             var items = stations.DropDownItems.Cast<ToolStripItem>().Select(i => i.Text).ToList();
@@ -52,7 +50,6 @@ public class AppTests
             Assert.Equal("A lista nem tölthető be", stations.DropDownItems[0].Text);
             Assert.StartsWith("Állomáslista-hiba: ", Ui.Find<Label>(form, "lblStatus").Text);
             stations.HideDropDown();
-            form.Close();
         });
     }
 
@@ -60,10 +57,8 @@ public class AppTests
     public void FrequencyChangeClearsTheSidebarAndIsSavedAfterThePause()
     {
         Files.ResetSettings();
-        Ui.Run(() =>
+        Ui.RunMainForm(form =>
         {
-            using var form = new MainForm();
-            form.Show();
             var frequency = Ui.Find<FrequencyUpDown>(form, "numFrequency");
             typeof(FrequencyUpDown).GetMethod("OnMouseWheel", BindingFlags.NonPublic | BindingFlags.Instance)!
                 .Invoke(frequency, [new MouseEventArgs(MouseButtons.None, 0, 0, 0, -240)]);
@@ -77,7 +72,6 @@ public class AppTests
             Assert.Equal("–", Ui.Find<Label>(form, "lblAltitudeValue").Text);
             Ui.Wait(1000);
             Assert.Equal(402.5m, AppSettingsStore.Load().FrequencyMHz);
-            form.Close();
         });
     }
 
@@ -86,10 +80,8 @@ public class AppTests
     {
         Files.ResetSettings();
         bool englishHelp = false;
-        Ui.Run(() =>
+        Ui.RunMainForm(form =>
         {
-            using var form = new MainForm();
-            form.Show();
             Ui.Pump(() => Ui.Field<bool>(form, "_mapReady"), what: "the map");
             Ui.OnForm<SettingsForm>(dialog =>
             {
@@ -110,7 +102,6 @@ public class AppTests
                 help.Close();
             });
             Ui.Field<ToolStripMenuItem>(form, "menuHelp").PerformClick();
-            form.Close();
         });
         Localization.CurrentLanguage = "hu";
         Assert.True(englishHelp);

@@ -26,16 +26,13 @@ public class EmailTests
         var recipient = "alert-" + Guid.NewGuid().ToString("N") + "@example.com";
         var settings = AlertSettings(recipient);
         Files.ResetSettings(System.Text.Json.JsonSerializer.Serialize(settings));
-        Ui.Run(() =>
+        Ui.RunMainForm(form =>
         {
-            using var form = new MainForm();
-            form.Show();
             foreach (var packet in Flight("E1234567", 47.45)) Ui.Call(form, "ShowPacket", packet);
             // The form's 10 s timer evaluates the rules.
             Ui.Pump(() => Files.Mails(recipient).Count > 0, 30000, "the alert");
             Ui.Field<EmailAlertService>(form, "_email").Evaluate(Ui.Field<AppSettings>(form, "_settings"));
             Ui.Wait(2000);
-            form.Close();
         });
         var mail = Assert.Single(Files.Mails(recipient));
         var distance = Geo.Between(47.43, 19.18, 0, 47.45, 19.2, 1500).DistanceKm.ToString("F1", System.Globalization.CultureInfo.GetCultureInfo("hu-HU"));

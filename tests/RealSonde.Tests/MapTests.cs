@@ -10,10 +10,8 @@ public class MapTests
     public void RightClickOnTheMapSetsTheStationAndARetuneClearsThePrediction()
     {
         Files.ResetSettings();
-        Ui.Run(() =>
+        Ui.RunMainForm(form =>
         {
-            using var form = new MainForm();
-            form.Show();
             Ui.Pump(() => Ui.Field<bool>(form, "_mapReady"), what: "the map");
             var web = Ui.Field<WebView2>(form, "_web");
             Ui.Call(form, "ShowPacket", new SondePacket("M1234567", 5, DateTimeOffset.UtcNow, DateTimeOffset.UtcNow, 47.5, 19.1, 12000,
@@ -33,7 +31,6 @@ public class MapTests
 
             Ui.Find<FrequencyUpDown>(form, "numFrequency").Value = 402.5m;
             Assert.Equal("window.clearPrediction();", web.ExecutedScripts.Last());
-            form.Close();
         });
     }
 }

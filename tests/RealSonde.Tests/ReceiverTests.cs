@@ -14,10 +14,8 @@ public class ReceiverTests
         Files.Play(Files.Frame(1, lat: null), Files.Frame(2), Files.Frame(3), Files.Frame(4, alt: 12100));
         var log = Path.Combine(Files.LocalFolder, "telemetry-" + DateTime.UtcNow.ToString("yyyyMMdd") + ".jsonl");
         if (File.Exists(log)) File.Delete(log);
-        Ui.Run(() =>
+        Ui.RunMainForm(form =>
         {
-            using var form = new MainForm();
-            form.Show();
             Assert.Equal("Real Sonde v1.88", form.Text);
             var frame = Ui.Find<Label>(form, "lblFrameValue");
             // A frame without fix shows the sonde, its frame and battery, but no position.
@@ -40,7 +38,6 @@ public class ReceiverTests
             // The same frame again adds nothing.
             Ui.Call(form, "SaveTelemetryJsonl", System.Text.Json.JsonSerializer.Deserialize<SondePacket>(lines[2]));
             Assert.Equal(3, File.ReadAllLines(log).Length);
-            form.Close();
         });
     }
 

@@ -10,6 +10,7 @@ namespace RealSonde.Tests;
 public sealed class SondeHubStandIn : IDisposable
 {
     private readonly Process _server;
+    private readonly string? _previous = Environment.GetEnvironmentVariable("SONDEHUB_API_URL");
 
     public SondeHubStandIn()
     {
@@ -32,7 +33,7 @@ public sealed class SondeHubStandIn : IDisposable
 
     public void Dispose()
     {
-        Environment.SetEnvironmentVariable("SONDEHUB_API_URL", null);
+        Environment.SetEnvironmentVariable("SONDEHUB_API_URL", _previous);
         _server.Kill();
         _server.Dispose();
     }
@@ -52,10 +53,8 @@ public class SondeHubTests : IClassFixture<SondeHubStandIn>
     public void ShownPacketsAreUploadedWithTheStationAndARefusalSwitchesTheUploadOff()
     {
         Files.ResetSettings("""{ "Callsign": "HA1TEST", "UploadEnabled": true, "StationLat": 47.43, "StationLon": 19.18, "Antenna": "Yagi" }""");
-        Ui.Run(() =>
+        Ui.RunMainForm(form =>
         {
-            using var form = new MainForm();
-            form.Show();
             Ui.Call(form, "ShowPacket", Packet("U1234567", 7, DateTimeOffset.UtcNow));
             Ui.Pump(() => _sondeHub.Uploaded().GetProperty("telemetry").TryGetProperty("U1234567", out _), 15000, "the upload");
             var sent = _sondeHub.Uploaded().GetProperty("telemetry").GetProperty("U1234567")[0];
@@ -74,7 +73,6 @@ public class SondeHubTests : IClassFixture<SondeHubStandIn>
             Ui.Pump(() => !upload.Checked, 15000, "the upload switched off");
             Assert.Contains("\"UploadEnabled\": false", File.ReadAllText(Files.Settings));
             Assert.Contains("SondeHub", Ui.Find<Label>(form, "lblStatus").Text);
-            form.Close();
         });
     }
 

@@ -34,6 +34,15 @@ internal static class Ui
         error?.Throw();
     }
 
+    /// <summary>Opens the main window as the program does, runs the body on the UI thread, then closes it.</summary>
+    public static void RunMainForm(Action<MainForm> body) => Run(() =>
+    {
+        using var form = new MainForm();
+        form.Show();
+        body(form);
+        form.Close();
+    });
+
     /// <summary>Pumps messages until the condition holds; fails after the timeout.</summary>
     public static void Pump(Func<bool> condition, int timeoutMs = 20000, string what = "condition")
     {
