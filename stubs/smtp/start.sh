@@ -9,8 +9,15 @@ mkdir -p "$dir"/mailbox/{tmp,new,cur}
 if [ ! -f "$dir/cert.pem" ]; then
   openssl req -x509 -newkey rsa:2048 -nodes -days 30 -subj /CN=localhost -addext subjectAltName=DNS:localhost \
     -keyout "$dir/key.pem" -out "$dir/cert.pem" 2>/dev/null
+fi
+if ! cmp -s "$dir/cert.pem" /usr/local/share/ca-certificates/realsonde-smtp.crt; then
   cp "$dir/cert.pem" /usr/local/share/ca-certificates/realsonde-smtp.crt
-  update-ca-certificates >/dev/null 2>&1
+  update-ca-certificates --fresh >/dev/null 2>&1
+fi
+# Mono's TLS reads its own store, named by subject hash; cert-sync skips a replaced certificate.
+mono_trust=/usr/share/.mono/new-certs/Trust
+if [ -d "$mono_trust" ]; then
+  cp "$dir/cert.pem" "$mono_trust/$(openssl x509 -noout -subject_hash -in "$dir/cert.pem").0"
 fi
 pkill -f "aiosmtpd -n -l localhost:(2525|465)" 2>/dev/null || true
 /usr/bin/python3 -m aiosmtpd -n -l localhost:2525 --tlscert "$dir/cert.pem" --tlskey "$dir/key.pem" \
