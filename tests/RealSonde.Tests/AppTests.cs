@@ -53,6 +53,12 @@ public class AppTests
         });
     }
 
+    private static void Xdotool(string arguments)
+    {
+        using var process = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("xdotool", arguments) { UseShellExecute = false })!;
+        process.WaitForExit();
+    }
+
     [Fact]
     public void FrequencyChangeClearsTheSidebarAndIsSavedAfterThePause()
     {
@@ -63,6 +69,17 @@ public class AppTests
             typeof(FrequencyUpDown).GetMethod("OnMouseWheel", BindingFlags.NonPublic | BindingFlags.Instance)!
                 .Invoke(frequency, [new MouseEventArgs(MouseButtons.None, 0, 0, 0, -240)]);
             Assert.Equal(403.490m, frequency.Value);
+            // Ctrl held (a real key press on the X display) switches to 0.001 steps.
+            var origin = frequency.PointToScreen(new Point(10, 10));
+            Xdotool($"mousemove {origin.X} {origin.Y} keydown ctrl");
+            try
+            {
+                Ui.Pump(() => Control.ModifierKeys.HasFlag(Keys.Control), 5000, "Ctrl");
+                typeof(FrequencyUpDown).GetMethod("OnMouseWheel", BindingFlags.NonPublic | BindingFlags.Instance)!
+                    .Invoke(frequency, [new MouseEventArgs(MouseButtons.None, 0, 0, 0, 120)]);
+            }
+            finally { Xdotool("keyup ctrl"); }
+            Assert.Equal(403.491m, frequency.Value);
 
             Ui.Call(form, "ShowPacket", new SondePacket("F1234567", 5, DateTimeOffset.UtcNow, DateTimeOffset.UtcNow, 47.5, 19.1, 12000,
                 null, null, null, null, null, null, null, null, 403.49, null));
