@@ -148,22 +148,19 @@ internal sealed class SondeHubUploader : IAsyncDisposable
                 ServerRejected?.Invoke();
                 return true;
             }
-            if (!response.IsSuccessStatusCode)
-            {
-                StatusChanged?.Invoke(Localization.T("SondeHub-feltöltési hiba, újrapróbálás később: ",
-                    "SondeHub upload error, will retry: ") + code.ToString(CultureInfo.InvariantCulture));
-                return false;
-            }
-            return true;
+            if (response.IsSuccessStatusCode) return true;
+            ReportRetry(code.ToString(CultureInfo.InvariantCulture));
+            return false;
         }
         catch (Exception ex) when (ex is HttpRequestException or TaskCanceledException or IOException)
         {
-            if (token.IsCancellationRequested) return false;
-            StatusChanged?.Invoke(Localization.T("SondeHub-feltöltési hiba, újrapróbálás később: ",
-                "SondeHub upload error, will retry: ") + ex.Message);
+            if (!token.IsCancellationRequested) ReportRetry(ex.Message);
             return false;
         }
     }
+
+    private void ReportRetry(string detail) =>
+        StatusChanged?.Invoke(Localization.T("SondeHub-feltöltési hiba, újrapróbálás később: ", "SondeHub upload error, will retry: ") + detail);
 
     private static Dictionary<string, object?> Station(AppSettings s)
     {
