@@ -21,7 +21,8 @@ runner="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tool
 bash stubs/smtp/start.sh
 python3 stubs/sondehub/server.py 8765 >/tmp/realsonde-sondehub-tests.log 2>&1 &
 sondehub=$!
-trap 'kill $sondehub 2>/dev/null; pkill -f "aiosmtpd -n -l localhost:(2525|465)" 2>/dev/null || true' EXIT
+smtp=${SMTP_STANDIN_DIR:-/tmp/realsonde-smtp}
+trap 'kill $sondehub $(cat "$smtp"/starttls.pid "$smtp"/tls.pid 2>/dev/null) 2>/dev/null; rm -f "$smtp"/starttls.pid "$smtp"/tls.pid' EXIT
 
 results=$(mktemp --suffix=.xml)
 status=0

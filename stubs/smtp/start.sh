@@ -19,10 +19,20 @@ mono_trust=/usr/share/.mono/new-certs/Trust
 if [ -d "$mono_trust" ]; then
   cp "$dir/cert.pem" "$mono_trust/$(openssl x509 -noout -subject_hash -in "$dir/cert.pem").0"
 fi
-pkill -f "aiosmtpd -n -l localhost:(2525|465)" 2>/dev/null || true
+# Stop the servers an earlier start left running, by the ids it kept in $dir/*.pid.
+for pidfile in "$dir/starttls.pid" "$dir/tls.pid"; do
+  if [ -f "$pidfile" ]; then
+    pid=$(cat "$pidfile")
+    kill "$pid" 2>/dev/null || true
+    for _ in $(seq 50); do kill -0 "$pid" 2>/dev/null || break; sleep 0.1; done
+    rm -f "$pidfile"
+  fi
+done
 /usr/bin/python3 -m aiosmtpd -n -l localhost:2525 --tlscert "$dir/cert.pem" --tlskey "$dir/key.pem" \
   -c aiosmtpd.handlers.Mailbox "$dir/mailbox" >"$dir/starttls.log" 2>&1 &
+echo $! >"$dir/starttls.pid"
 /usr/bin/python3 -m aiosmtpd -n -l localhost:465 --smtpscert "$dir/cert.pem" --smtpskey "$dir/key.pem" \
   -c aiosmtpd.handlers.Mailbox "$dir/mailbox" >"$dir/tls.log" 2>&1 &
+echo $! >"$dir/tls.pid"
 sleep 1
 echo "SMTP stand-in: localhost:2525 (STARTTLS), localhost:465 (TLS); mailbox $dir/mailbox"
