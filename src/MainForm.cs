@@ -612,7 +612,7 @@ public partial class MainForm : Form
         var sequence = ++_predictionSequence;
         _predictionCancellation?.Cancel();
         _predictionCancellation?.Dispose();
-        _predictionCancellation = new CancellationTokenSource();
+        var cancellation = _predictionCancellation = new CancellationTokenSource();
         try
         {
             var prediction = await _predictions.GetAsync(id, _predictionCancellation.Token);
@@ -623,7 +623,8 @@ public partial class MainForm : Form
             _lastPrediction = prediction;
             PutPredictionOnMap(prediction);
         }
-        catch (OperationCanceledException) { }
+        // Only this program's own cancellation is silent; a request that timed out is reported.
+        catch (OperationCanceledException) when (cancellation.IsCancellationRequested) { }
         catch (Exception ex) when (ex is HttpRequestException or TaskCanceledException or IOException)
         {
             // Errors from superseded requests are not reported.
