@@ -225,18 +225,18 @@ internal sealed class Rs41Decoder
         // Fields are only read after the status block CRC has passed. A value of byte 69 divided
         // by ten that is above 25 is reported as unknown.
         if (f.Length < FrameLength || f[57] != 0x79 || f[58] != 0x28 || !CrcValid(f, 57, 0x79)) return null;
-        var burst = System.Text.Encoding.ASCII.GetString(f, 61, 8).TrimEnd('\0', ' ');
-        if (burst.Length < 6 || burst.Any(c => !char.IsAsciiLetterOrDigit(c))) return null;
+        var serial = System.Text.Encoding.ASCII.GetString(f, 61, 8).TrimEnd('\0', ' ');
+        if (serial.Length < 6 || serial.Any(c => !char.IsAsciiLetterOrDigit(c))) return null;
         var frame = BinaryPrimitives.ReadUInt16LittleEndian(f.AsSpan(59));
-        var fustatus = f[69] / 10.0;
-        return new SondeStatus(burst, frame, fustatus > 25 ? null : fustatus, DateTimeOffset.UtcNow);
+        var battery = f[69] / 10.0;
+        return new SondeStatus(serial, frame, battery > 25 ? null : battery, DateTimeOffset.UtcNow);
     }
     internal static SondePacket? TryDecodeFrame(byte[] f, double tunedMhz)
     {
         try {
             if (f.Length < FrameLength || !CrcValid(f, 57, 0x79) || !CrcValid(f, 147, 0x7c) || !CrcValid(f, 274, 0x7b)) return null;
-            var burst = System.Text.Encoding.ASCII.GetString(f, 61, 8).TrimEnd('\0', ' ');
-            if (burst.Length < 6 || burst.Any(c => !char.IsAsciiLetterOrDigit(c))) return null;
+            var serial = System.Text.Encoding.ASCII.GetString(f, 61, 8).TrimEnd('\0', ' ');
+            if (serial.Length < 6 || serial.Any(c => !char.IsAsciiLetterOrDigit(c))) return null;
             var frame = BinaryPrimitives.ReadUInt16LittleEndian(f.AsSpan(59));
             var week = BinaryPrimitives.ReadUInt16LittleEndian(f.AsSpan(149));
             var tow = BinaryPrimitives.ReadUInt32LittleEndian(f.AsSpan(151));
@@ -280,12 +280,12 @@ internal sealed class Rs41Decoder
             var horizontal = Math.Sqrt(north * north + east * east);
             var heading = (Math.Atan2(east, north) * 180 / Math.PI + 360) % 360;
             var satellites = f[FrameLength - 26];
-            var fustatus = f[69] / 10.0;
+            var battery = f[69] / 10.0;
             // Speeds above 250 m/s horizontally or 200 m/s vertically, and more than 64
             // satellites, are taken as a corrupt frame.
             if (horizontal > 250 || Math.Abs(up) > 200 || satellites > 64) return null;
-            return new SondePacket(burst, frame, time, DateTimeOffset.UtcNow, latDeg, lonDeg, h, null, null, null,
-                horizontal, up, heading, fustatus, satellites, tunedMhz, null)
+            return new SondePacket(serial, frame, time, DateTimeOffset.UtcNow, latDeg, lonDeg, h, null, null, null,
+                horizontal, up, heading, battery, satellites, tunedMhz, null)
             {
                 SondeTime = gps,
                 TimeReference = "GPS"

@@ -53,14 +53,14 @@ internal static class Rs41RawStatusParser
                 return false;
         }
         string serial = System.Text.Encoding.ASCII.GetString(serialBytes);
-        int framePosition = frame[FramePosition] | frame[60] << 8;
+        int frameNumber = frame[FramePosition] | frame[60] << 8;
         // The voltage is stored in tenths of a volt, so 29 means 2.9 V. A zero byte gives 0, which
         // falls outside the range and becomes null.
         double? batteryVoltage = frame[BatteryPosition] / 10.0;
         if (batteryVoltage is < 0.1 or > 25.0)
             batteryVoltage = null;
 
-        status = new SondeStatus(serial, framePosition, batteryVoltage, DateTimeOffset.UtcNow);
+        status = new SondeStatus(serial, frameNumber, batteryVoltage, DateTimeOffset.UtcNow);
         return true;
     }
 
