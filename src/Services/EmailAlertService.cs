@@ -85,16 +85,16 @@ public sealed class EmailAlertService
 
             // Near-still means |vertical| ≤ 1.5 m/s and horizontal ≤ 2 m/s. Missing velocities
             // count as still.
-            bool nearVerticallyStill = Descending
+            bool nearlyStill = Descending
                 && (packet.VelV is null || Math.Abs(packet.VelV.Value) <= 1.5)
                 && (packet.VelH is null || packet.VelH.Value <= 2.0);
-            if (nearVerticallyStill)
+            if (nearlyStill)
             {
                 // A jump over 8 m in altitude or 0.08 in distance from the anchor restarts the
                 // stationary window at this packet.
                 if (StationarySince is null
                     || Math.Abs(packet.Alt - _stationaryAltitude) > 8.0
-                    || Models.Geo.Between(_stationaryLat, _stationaryLon, 0, packet.Lat, packet.Lon, 0).DistanceKm > 0.08)
+                    || Geo.Between(_stationaryLat, _stationaryLon, 0, packet.Lat, packet.Lon, 0).DistanceKm > 0.08)
                 {
                     StationarySince = packet.Received;
                     _stationaryAltitude = packet.Alt;
@@ -157,7 +157,7 @@ public sealed class EmailAlertService
                 continue;
 
             var packet = track.Last;
-            double distance = Models.Geo.Between(cfg.StationLat!.Value, cfg.StationLon!.Value,
+            double distance = Geo.Between(cfg.StationLat!.Value, cfg.StationLon!.Value,
                 cfg.StationAltitude, packet.Lat, packet.Lon, packet.Alt).DistanceKm;
             if (distance > (double)cfg.AlertDistanceKm)
                 continue;
