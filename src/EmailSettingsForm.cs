@@ -62,10 +62,9 @@ namespace RealSonde
         /// </summary>
         private async Task SendTestEmailAsync()
         {
-            var lang = _language;
             // A fresh object, so a test never changes the caller's settings. Only the recipient
             // and language come from the constructor.
-            var cfg = new AppSettings { Email = _testRecipient, Language = lang };
+            var cfg = new AppSettings { Email = _testRecipient, Language = _language };
             ApplyTo(cfg);
             // Disabled so repeated clicks cannot start overlapping sends. The finally block
             // re-enables it after success or error.
@@ -73,14 +72,14 @@ namespace RealSonde
             try
             {
                 await RealSonde.Services.EmailAlertService.SendTestEmailAsync(cfg, txtPassword.Text);
-                MessageBox.Show(this, Localization.For(lang, "Tesztüzenet elküldve.", "Test message sent."),
+                MessageBox.Show(this, Localization.For(_language, "Tesztüzenet elküldve.", "Test message sent."),
                     "Real Sonde", MessageBoxButtons.OK, MessageBoxIcon.Information);
             }
             catch (Exception ex)
             {
                 // Failures end here because the async Click handler has no caller to pass an
                 // exception to.
-                MessageBox.Show(this, Localization.For(lang, "Tesztüzenet küldési hiba: ", "Test message error: ") + ex.Message,
+                MessageBox.Show(this, Localization.For(_language, "Tesztüzenet küldési hiba: ", "Test message error: ") + ex.Message,
                     "Real Sonde", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
             finally { btnTest.Enabled = true; }

@@ -19,7 +19,7 @@ namespace RealSonde
             InitializeComponent();
 
             // No language switching at design time.
-            if (System.ComponentModel.LicenseManager.UsageMode == System.ComponentModel.LicenseUsageMode.Designtime)
+            if (LicenseManager.UsageMode == LicenseUsageMode.Designtime)
                 return;
 
             // Case-insensitive; any value other than "en" shows the Hungarian page.

@@ -17,7 +17,7 @@ namespace RealSonde;
 
 public partial class MainForm : Form
 {
-    internal static string Translate(string hu, string en) => RealSonde.Localization.T(hu, en);
+    internal static string Translate(string hu, string en) => Localization.T(hu, en);
     private readonly ReceiverService _receiver = new();
     private readonly EmailAlertService _email = new();
     private readonly SondeHubPredictionService _predictions = new();

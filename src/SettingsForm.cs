@@ -68,8 +68,6 @@ public partial class SettingsForm : Form
 
     private void ApplyLanguage()
     {
-        bool en = cmbLanguage.SelectedIndex == 1;
-        string L(string hu, string english) => Localization.For(en ? "en" : "hu", hu, english);
         Text = L("Beállítások", "Settings");
         lblRtl.Text = "RTL stick:";
         lblPpm.Text = "PPM:";

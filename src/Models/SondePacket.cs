@@ -73,7 +73,7 @@ public sealed record SondePacket(
             var refTime = GetString(root, "ref_datetime");
             // Optional sensor values outside their plausible range become null and do not reject
             // the packet.
-            var pkt = new SondePacket(
+            return new SondePacket(
                 id.Trim(),
                 (int)frame.Value,
                 gps,
@@ -93,8 +93,6 @@ public sealed record SondePacket(
                 SondeTime = gps,
                 TimeReference = refTime is "GPS" or "UTC" ? refTime : null,
             };
-
-            return pkt;
         }
         catch (JsonException)
         {

@@ -186,8 +186,7 @@ internal sealed class Rs41Decoder
         var crc = CrcValid(data, 101, 0x7a);
         if (status == null || gps == null || !crc) {
             var repaired = (byte[])data.Clone();
-            int repairedLength;
-            if (Rs41Fec.TryRepair(repaired, out repairedLength)) {
+            if (Rs41Fec.TryRepair(repaired, out var repairedLength)) {
                 var repairedStatus = TryDecodeStatus(repaired);
                 var repairedGps = repairedStatus == null ? null : TryDecodeFrame(repaired, _tunedMhz);
                 var repairedCrc = CrcValid(repaired, 101, 0x7a);
